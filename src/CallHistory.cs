@@ -56,10 +56,20 @@ namespace Plugin
             try
             {
                 // this section is for custom text or other plugin init commands (must at least have the base. line)
+                HSkype = new SKYPE4COMLib.Skype();
                 TAttachmentStatus attachmentStatus = HSkype.AttachmentStatus;
                 this.VisibleChanged += new System.EventHandler(this.mydialog_VisibleChanged);
                 CF3_initPlugin("SkypeMini", true);  // setup plugin controls and send OnStartup PluginPost if applicable
                 CF_localskinsetup(); // re-setup the skin with the new lanaguage
+                dtList = new DataTable("CallHistory");
+                dtList.Columns.Add("FriendName", typeof(string));
+                dtList.Columns.Add("Value", typeof(NumberClass));
+                listMain = advancedlistArray[CF_getAdvancedListID("CallList")];
+                listBindingSource = new BindingSource();
+                listBindingSource.DataSource = dtList;
+                listMain.DataBinding = listBindingSource;
+                LoadCallHistory();
+                listMain.Refresh();
                 // The count is shown as text, for example "4" for four missed calls.
                 CF_updateText("MissedCallsColl", HSkype.MissedCalls.Count.ToString());
             }

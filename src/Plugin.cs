@@ -192,6 +192,7 @@ namespace Plugin
             // counters below are still updated.
             if (listMain != null)
             {
+                listMain.LinkedItemClick -= new EventHandler<LinkedItemArgs>(OnLinkedItemClick);
                 listMain.LinkedItemClick += new EventHandler<LinkedItemArgs>(OnLinkedItemClick);
                 // Attach the binding source to the datatable view and the listcontrol
 
@@ -228,6 +229,28 @@ namespace Plugin
         }
         #endregion
         #region CF skin
+        // Запускается при загрузке плагина: подключает клиента, таймеры и события.
+        public override void CF_pluginInit()
+        {
+            CF3_initPlugin(PluginName, true);
+            CF_localskinsetup();
+            Skype = new SKYPE4COMLib.Skype();
+            Skype.CallStatus += CallStatus;
+            Skype.VoicemailStatus += VMStatus;
+            CheckFriendsStatus = new System.Timers.Timer(Convert.ToDouble(pluginConfig.ReadField("/APPCONFIG/TIMEPAGEREFRESH")));
+            CheckFriendsStatus.SynchronizingObject = this;
+            CheckFriendsStatus.Elapsed += new ElapsedEventHandler(CheckFrdsStatus);
+            CheckFriendsStatus.Enabled = true;
+            CallTimer = new System.Timers.Timer(1000);
+            CallTimer.SynchronizingObject = this;
+            CallTimer.Elapsed += new ElapsedEventHandler(CallStatusTime);
+            this.KeyDown += new KeyEventHandler(Plugin_KeyDown);
+            listMain = advancedlistArray[CF_getAdvancedListID("ListPanel")];
+            listMain.DoubleClick += new EventHandler(OnListDoubleClick);
+            listMain.Click += new EventHandler(OnListClick);
+            LoadSettings();
+        }
+
         // Запускается при первоначальной загрузке плагина. 
         // Можно определить размеры кнопок, изменить кнопки, 
         // используя активные системные шрифты, и т.д..
@@ -298,6 +321,7 @@ namespace Plugin
                 // is still shown, but with no contacts.
                 if (listMain != null)
                 {
+                    listMain.LinkedItemClick -= new EventHandler<LinkedItemArgs>(OnLinkedItemClick);
                     listMain.LinkedItemClick += new EventHandler<LinkedItemArgs>(OnLinkedItemClick);
                     // Аналогия с ком-портами.
 
@@ -391,7 +415,9 @@ namespace Plugin
         }
         private void Show_CallHistory()
         {
-            return;
+            MyCallHistory = new CallHistory(CF_displayHooks.displayNumber, CF_displayHooks.rearScreen);
+            MyCallHistory.CF_pluginInit();
+            MyCallHistory.Show();
         }
         #endregion
 
@@ -599,6 +625,7 @@ namespace Plugin
             listMain = advancedlistArray[CF_getAdvancedListID("ListPanel")];//:)
             if (listMain != null)
             {
+                listMain.LinkedItemClick -= new EventHandler<LinkedItemArgs>(OnLinkedItemClick);
                 listMain.LinkedItemClick += new EventHandler<LinkedItemArgs>(OnLinkedItemClick);
                 // Attach the binding source to the datatable view and the listcontrol
 
