@@ -64,5 +64,111 @@ namespace Tests
                 Assert.False(s.Lit("CallTo") || s.Lit("CallHold") || s.Plugin.CallTimer.Enabled);
             }
         }
+
+        [Fact]
+        public void PagingOnlineOnlyAndClose()
+        {
+            string ten = "running=true\nstatus=online\n" + string.Concat(Enumerable.Range(1, 10)
+                .Select(i => "friend=f" + i + "|Friend " + i + "|" + (i == 2 ? "offline" : "online") + "|\n"));
+            using (Session s = new Session(ten).Show())
+            {
+                Assert.Equal(8, s.Names.Length);
+                s.Press("PageDown");
+                Assert.Equal(new[] { "Friend 9", "Friend 10" }, s.Names);
+                s.Press("PageUp");
+                Assert.Equal("Friend 1", s.Names[0]);
+
+                s.Press("OnlyOnlineUsers");
+                Assert.True(s.Lit("OnlyOnlineUsers"));
+                Assert.Equal("Friend 3", s.Names[1]);
+                s.Press("OnlyOnlineUsers");
+                Assert.False(s.Lit("OnlyOnlineUsers"));
+                Assert.Equal("Friend 2", s.Names[1]);
+
+                s.Press("Close");
+                Assert.False(s.Plugin.Visible);
+            }
+        }
+
+        [Fact]
+        public void WithoutACallEndAndHoldSayNoneAndCallWithoutSelectionFails()
+        {
+            using (Session s = new Session(Session.Friends).Show())
+            {
+                s.Press("CallEnd");
+                Assert.Equal("Активный звонки отсутствуют!", s.Status.Last());
+                s.Press("CallHold");
+                Assert.Equal("Звонок не активен!", s.Status.Last());
+                s.Press("CallTo");
+                s.Expect(() => s.Status.Last() == "Call failed.");
+                Assert.False(s.Lit("CallTo"));
+            }
+        }
+
+        [Fact]
+        public void ClientEventsGiveTheirMessagesAndCounters()
+        {
+            using (Session s = new Session(Session.Friends + "friend=ref|Rita Ref|online||refuse\nincoming=anna.petrova\nnewvoicemail=echo123\n").Show())
+            {
+                s.Expect(() => s.Status.Contains("New voicemail."));
+                Assert.Equal("2", s.Text("VoiceMail"));
+                s.Expect(() => s.Status.Contains("Call from Anna Petrova missed."), 6000);
+                Assert.Equal("3", s.Text("CallMissed"));
+
+                string[] answers = { "Olga Smirnova", "Call failed.", "Pavel Orlov", "The number is busy.", "Rita Ref", "The call was refused." };
+                for (int i = 0; i < answers.Length; i += 2)
+                {
+                    s.Select(answers[i]);
+                    s.Press("CallTo");
+                    s.Expect(() => s.Status.Last() == answers[i + 1]);
+                    Assert.False(s.Lit("CallTo"));
+                }
+            }
+        }
+
+        [Fact]
+        public void PresenceTimerRebuildsOnlyWhenTotalsChange()
+        {
+            using (Session s = new Session(Session.Friends).Show())
+            {
+                s.Plugin.CheckFriendsStatus.Interval = 200;
+                s.Press("OnlyOnlineUsers");
+                s.Expect(() => s.Names.Length == 4);
+                Session.Pump(500);
+                Change(s, "Test your sound here", "Sound check");
+                Session.Pump(1000);
+                Assert.Equal("Test your sound here", s.List.Items[0].SubItems[2].Text);
+
+                Change(s, "|Olga Smirnova|offline|", "|Olga Smirnova|online|");
+                s.Expect(() => s.Names.Contains("Olga Smirnova"));
+                Assert.Equal("Sound check", s.List.Items[0].SubItems[2].Text);
+            }
+        }
+
+        private static void Change(Session s, string from, string to)
+        {
+            System.IO.File.WriteAllText(s.DataFile, System.IO.File.ReadAllText(s.DataFile).Replace(from, to));
+            System.IO.File.SetLastWriteTimeUtc(s.DataFile, System.DateTime.UtcNow.AddMinutes(s.Status.Count + 1));
+        }
+
+        [Fact]
+        public void DeleteLinkRemovesTheSelectedRowAfterRebuildAndDoubleClickShowsItsNumbers()
+        {
+            using (Session s = new Session(Session.Friends).Show())
+            {
+                s.Press("OnlyOnlineUsers");
+                s.Press("OnlyOnlineUsers");
+                s.Select("Anna Petrova");
+                System.Drawing.Rectangle link = s.List.Items[1].SubItems[3].Bounds;
+                Session.Invoke(s.List, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, link.X + 5, link.Y + 5, 0));
+                Assert.Equal(new[] { "Echo Sound Service", "ivan_k", "Olga Smirnova", "Pavel Orlov" }, s.Names);
+
+                string shown = null;
+                Session.Answer(Session.On("CFDialogBox", f => { shown = f.Text; Session.Click(f.Controls["OK"]); }));
+                s.Select("ivan_k");
+                Session.Invoke(s.List, "OnDoubleClick", System.EventArgs.Empty);
+                Assert.Equal("This value as an int: 3\nThis value as a float: 3.00\nThis value as a negative: -3", shown);
+            }
+        }
     }
 }

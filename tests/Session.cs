@@ -96,7 +96,8 @@ namespace Tests
                 if (step == steps.Length) { timer.Dispose(); return; }
                 Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible &&
                     (f.Name == steps[step].Item1 || f.GetType().Name == steps[step].Item1));
-                if (form != null) steps[step++].Item2(form);
+                // Posted, so that a step which opens a dialog doesn't hold the timer's tick.
+                if (form != null) form.BeginInvoke(steps[step++].Item2, form);
             };
             timer.Start();
         }
