@@ -26,12 +26,12 @@ namespace Tests
         }
 
         private static readonly string Plugins = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "plugins", "SkypeMini");
+        private static readonly string Language = Path.Combine(Plugins, "Languages", "english.xml"), Config = Path.Combine(Plugins, "config.xml");
 
         /// <summary>Runs the host's setup, with the steps given, and puts the files back afterwards.</summary>
         private static void Setup(Session s, Action test, params Tuple<string, Action<Form>>[] steps)
         {
-            string language = Path.Combine(Plugins, "Languages", "english.xml"), config = Path.Combine(Plugins, "config.xml");
-            string languageText = File.ReadAllText(language), configText = File.ReadAllText(config);
+            string languageText = File.ReadAllText(Language), configText = File.ReadAllText(Config);
             try
             {
                 Session.Answer(steps);
@@ -40,8 +40,8 @@ namespace Tests
             }
             finally
             {
-                File.WriteAllText(language, languageText);
-                File.WriteAllText(config, configText);
+                File.WriteAllText(Language, languageText);
+                File.WriteAllText(Config, configText);
             }
         }
 
@@ -57,7 +57,7 @@ namespace Tests
                 Setup(s, () =>
                 {
                     Assert.Equal("Car phone", s.Host.DisplayName.Text);
-                    Assert.Contains("<DISPLAYNAME>Car phone</DISPLAYNAME>", File.ReadAllText(Path.Combine(Plugins, "Languages", "english.xml")));
+                    Assert.Contains("<DISPLAYNAME>Car phone</DISPLAYNAME>", File.ReadAllText(Language));
                 },
                     Session.On("Setup", f => Session.Click(f.Controls["Slot1"])),
                     Session.On("CFDialogBox", f => { f.Controls["Input"].Text = "Car phone"; Session.Click(f.Controls["OK"]); }),
@@ -77,7 +77,7 @@ namespace Tests
                 {
                     s.Plugin.CF_pluginCommand("ON", "a", "b");
                     Assert.Contains("CF_pluginCommand: ON a, b", File.ReadAllText(log));
-                    Assert.Contains("<LOGEVENTS>True</LOGEVENTS>", File.ReadAllText(Path.Combine(Plugins, "config.xml")));
+                    Assert.Contains("<LOGEVENTS>True</LOGEVENTS>", File.ReadAllText(Config));
                     Setup(s, () => { }, Session.On("Setup", flip));
                     s.Plugin.CF_pluginCommand("OFF", "a", "b");
                     Assert.DoesNotContain("OFF", File.ReadAllText(log));
