@@ -60,8 +60,7 @@ namespace Plugin
         public System.Timers.Timer CallTimer;
         private SKYPE4COMLib.Skype Skype;
         /// <summary>
-        /// Set by PlaceCall in CallTo; CallStatus reads its PartnerDisplayName while routing and
-        /// CallRecord uses its Id in file names.
+        /// Set by PlaceCall in CallTo.
         /// </summary>
         public SKYPE4COMLib.Call Call = null;
         /// <summary>
@@ -272,8 +271,8 @@ namespace Plugin
         {
             // When not attached, it requests attachment and waits one second. If silent mode is
             // off, it switches silent mode on and calls CF_pluginShow again, which repeats this
-            // check. On that second pass SilentMode is already true, so the nesting goes only one
-            // level deep.
+            // check and does the rest. On that second pass SilentMode is already true, so the
+            // nesting goes only one level deep.
             if (Skype.AttachmentStatus != SKYPE4COMLib.TAttachmentStatus.apiAttachSuccess)// Attach skype API
             {
                 // The false argument asks Attach not to wait for completion, so the one-second
@@ -284,6 +283,7 @@ namespace Plugin
                 {
                     Skype.SilentMode = true;
                     CF_pluginShow();
+                    return;
                 }
             }
             // Only a successful attachment fills the list and shows the plugin; otherwise the else
@@ -708,7 +708,7 @@ namespace Plugin
         #region Запись телефонного звонка.
         /// <summary>
         /// Starts recording by sending the first active call's microphone capture and its output to
-        /// WAV files. The file names use Call.Id, so id 42 gives C:\SkypeRecords\Microphone42.wav
+        /// WAV files. The file names use that call's Id, so id 42 gives C:\SkypeRecords\Microphone42.wav
         /// and Output42.wav. Any exception is swallowed without a message.
         /// </summary>
         private void CallRecord()
@@ -727,9 +727,9 @@ namespace Plugin
                 if (Skype.get_Call(Skype.ActiveCalls[1].Id).Status == SKYPE4COMLib.TCallStatus.clsInProgress)
                 {
                     CF_systemCommand(CF_Actions.STATUS, "Запись звонка вкл.", "AUTOHIDE");
-                    Skype.get_Call(Skype.ActiveCalls[1].Id).set_CaptureMicDevice(SKYPE4COMLib.TCallIoDeviceType.callIoDeviceTypeFile, "C:\\SkypeRecords\\Microphone" + Call.Id.ToString() + ".wav");
-                    Skype.get_Call(Skype.ActiveCalls[1].Id).set_OutputDevice(SKYPE4COMLib.TCallIoDeviceType.callIoDeviceTypeFile, "C:\\SkypeRecords\\Output" + Call.Id.ToString() + ".wav");
-                    CF_setButtonOn("CallHold");
+                    Skype.get_Call(Skype.ActiveCalls[1].Id).set_CaptureMicDevice(SKYPE4COMLib.TCallIoDeviceType.callIoDeviceTypeFile, "C:\\SkypeRecords\\Microphone" + Skype.ActiveCalls[1].Id.ToString() + ".wav");
+                    Skype.get_Call(Skype.ActiveCalls[1].Id).set_OutputDevice(SKYPE4COMLib.TCallIoDeviceType.callIoDeviceTypeFile, "C:\\SkypeRecords\\Output" + Skype.ActiveCalls[1].Id.ToString() + ".wav");
+                    CF_setButtonOn("CallRecord");
                     CallIsRec = true;
                 }
                 else
@@ -780,10 +780,11 @@ namespace Plugin
             }
             else if ((status == SKYPE4COMLib.TCallStatus.clsFinished) || (status == SKYPE4COMLib.TCallStatus.clsCancelled))
             {
-                // Finish and cancel both reset the call and hold buttons, so a held call that ends
-                // does not leave the hold button lit.
+                // Finish and cancel both reset the call, hold and record buttons, so a held or
+                // recorded call that ends does not leave its button lit.
                 CF_setButtonOff("CallTo");// = true;
                 CF_setButtonOff("CallHold");
+                CF_setButtonOff("CallRecord");
                 CallIsRec = false;
                 CallTimer.Enabled = false;
                 CF_systemCommand(CF_Actions.STATUS, pluginLang.ReadField("/APPLANG/SKYPEMINI/CALLISFINISHED"), "AUTOHIDE");
@@ -804,9 +805,7 @@ namespace Plugin
             }
             else if (status == SKYPE4COMLib.TCallStatus.clsRouting)
             {
-                // The message names the partner of the call stored by CallTo rather than the call
-                // passed in as cl.
-                CF_systemCommand(CF_Actions.STATUS, pluginLang.ReadField("/APPLANG/SKYPEMINI/CALLTO") + Call.PartnerDisplayName + ".", "AUTOHIDE");
+                CF_systemCommand(CF_Actions.STATUS, pluginLang.ReadField("/APPLANG/SKYPEMINI/CALLTO") + cl.PartnerDisplayName + ".", "AUTOHIDE");
                 CF_setButtonOn("CallTo");
             }
             else if (status == SKYPE4COMLib.TCallStatus.clsMissed)

@@ -62,6 +62,14 @@ namespace Tests
                 s.Press("CallEnd");
                 s.Expect(() => s.Status.Last() == "Call finished.");
                 Assert.False(s.Lit("CallTo") || s.Lit("CallHold") || s.Plugin.CallTimer.Enabled);
+
+                // A call placed in the client itself, after the plug-in's own call has ended.
+                SKYPE4COMLib.Call outside = new SKYPE4COMLib.Skype().PlaceCall("anna.petrova", "", "", "");
+                s.Expect(() => s.Status.Contains("Calling Anna Petrova."));
+                s.Expect(() => s.Status.Last() == "Call in progress.");
+                s.Press("CallRecord");
+                Assert.Equal("C:\\SkypeRecords\\Microphone" + outside.Id + ".wav", typeof(SKYPE4COMLib.Call)
+                    .GetField("micFile", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(outside));
             }
         }
 
