@@ -439,9 +439,7 @@ namespace Plugin
         {
             WriteLog("CF_pluginData: " + command + " " + param);
             // Every data request gets an empty string back.
-            string temp = "";
-
-            return temp;
+            return "";
         }
 
         // Запускается при нажатии кнопок CML. Такие кнопки могут называться так:
@@ -577,7 +575,7 @@ namespace Plugin
             {
                 // ActiveCalls[1] is the first call, since the collection is 1-based.
                 TimeSpan dif = DateTime.Now - Skype.get_Call(Skype.ActiveCalls[1].Id).Timestamp;
-                CF_updateText("CallTime", Convert.ToString(dif.Hours + ":" + dif.Minutes + ":" + dif.Seconds));
+                CF_updateText("CallTime", dif.Hours + ":" + dif.Minutes + ":" + dif.Seconds);
             }
         }
         #endregion
@@ -820,10 +818,10 @@ namespace Plugin
             {
                 // The id is taken from the first active call, not from cl; CallHold later uses it
                 // to find the call.
-                CallId = ((SKYPE4COMLib.Call)Skype.ActiveCalls[1]).Id;
+                CallId = Skype.ActiveCalls[1].Id;
                 CF_systemCommand(CF_Actions.STATUS, pluginLang.ReadField("/APPLANG/SKYPEMINI/CALLISPROGRESS"), "AUTOHIDE");
                 CallTimer.Enabled = true;
-                CF_updateText("CallFriendName", Skype.get_Call(Skype.ActiveCalls[1].Id).PartnerHandle.ToString());
+                CF_updateText("CallFriendName", Skype.get_Call(Skype.ActiveCalls[1].Id).PartnerHandle);
             }
             else if (status == SKYPE4COMLib.TCallStatus.clsOnHold)
             {
@@ -946,7 +944,7 @@ namespace Plugin
                 NumberClass number = new NumberClass();
                 number.IntNumber = i;
                 number.NegativeNumber = -i;
-                number.FloatNumber = (float)i;
+                number.FloatNumber = i;
 
                 // Create a new datatable row.
                 DataRow row = dtList.NewRow();
