@@ -132,27 +132,27 @@ namespace Plugin
             // Re-reading the count here also sets the bound that LoadSkypeContacts uses when
             // CheckFriends runs below.
             FriendsCount = Skype.Friends.Count;
-            int i = 0;
-            int j = 0;
-            int jwork = 0;
+            int online = 0;
+            int away = 0;
+            int work = 0;
             // Skype4COM collections are indexed from 1, so the loop runs from 1 to Count
             // inclusive.
             for (int x = 1; x <= FriendsCount; x++)
             {
                 // Statuses other than these three, offline among them, are not counted in any
                 // total.
-                if (Skype.Friends[x].OnlineStatus == SKYPE4COMLib.TOnlineStatus.olsOnline) { ++i; }
-                else if (Skype.Friends[x].OnlineStatus == SKYPE4COMLib.TOnlineStatus.olsAway) { ++j; }
-                else if (Skype.Friends[x].OnlineStatus == SKYPE4COMLib.TOnlineStatus.olsDoNotDisturb) { ++jwork; }
+                if (Skype.Friends[x].OnlineStatus == SKYPE4COMLib.TOnlineStatus.olsOnline) { ++online; }
+                else if (Skype.Friends[x].OnlineStatus == SKYPE4COMLib.TOnlineStatus.olsAway) { ++away; }
+                else if (Skype.Friends[x].OnlineStatus == SKYPE4COMLib.TOnlineStatus.olsDoNotDisturb) { ++work; }
             }
 
             // Stores the new totals before rebuilding, so the next tick compares against what is
             // now shown.
-            if (FriendsOnline != i || FriendsAway != j || FriendsWork != jwork)
+            if (FriendsOnline != online || FriendsAway != away || FriendsWork != work)
             {
-                FriendsOnline = i;
-                FriendsAway = j;
-                FriendsWork = jwork;
+                FriendsOnline = online;
+                FriendsAway = away;
+                FriendsWork = work;
                 CheckFriends();
             }
         }
@@ -175,7 +175,7 @@ namespace Plugin
             // Create some column definitions
             //Столбцы для выбора (обязательны).
             dtList.Columns.Add("FriendName", typeof(string));
-            // GetSelectedDisplayName reads this column by name to get the handle to call, so its
+            // GetSelectedFriendLogin reads this column by name to get the handle to call, so its
             // name must stay in step with that lookup.
             dtList.Columns.Add("FriendLogin", typeof(string));
             // Filled with the friend's mood text; FriendStatus below holds a localized presence
@@ -588,7 +588,7 @@ namespace Plugin
         {
             if (Skype.ActiveCalls.Count == 0)
             {
-                Call = Skype.PlaceCall(GetSelectedDisplayName(), "", "", "");
+                Call = Skype.PlaceCall(GetSelectedFriendLogin(), "", "", "");
                 // Minimizes the client window after dialing, as the status handlers also do after
                 // each event.
                 Skype.Client.Minimize();
@@ -844,7 +844,7 @@ namespace Plugin
             }
             Skype.Client.Minimize();
         }
-        #region Обход MousaWhile.
+        #region Обход MouseWheel.
         private void Plugin_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
         {
             // Marks every key event handled; Left, Right and Enter get the same treatment as any
@@ -883,13 +883,13 @@ namespace Plugin
         /// </summary>
         private void OnListDoubleClick(object sender, EventArgs e)
         {
-            NumberClass iSelected = GetSelectedValue();
-            if (iSelected == null) return;
+            NumberClass selectedValue = GetSelectedValue();
+            if (selectedValue == null) return;
 
             string strToDisplay = String.Format("This value as an int: {0}\nThis value as a float: {1:0.00}\nThis value as a negative: {2}",
-                                            iSelected.IntNumber,
-                                            iSelected.FloatNumber,
-                                            iSelected.NegativeNumber);
+                                            selectedValue.IntNumber,
+                                            selectedValue.FloatNumber,
+                                            selectedValue.NegativeNumber);
             CF_systemDisplayDialog(DialogType.OKONLY, strToDisplay);
         }
 
@@ -901,7 +901,7 @@ namespace Plugin
         /// Returns the FriendLogin handle of the first selected row, or "" when nothing is selected
         /// or the index is negative.
         /// </summary>
-        private string GetSelectedDisplayName()
+        private string GetSelectedFriendLogin()
         {
             if (listMain.SelectedItems.Count > 0)
             {
