@@ -56,12 +56,13 @@ namespace Tests
 
                 s.Press("CallRecord");
                 Assert.Equal("Запись звонка вкл.", s.Status.Last());
+                Assert.True(s.Lit("CallRecord") && !s.Lit("CallHold"));
                 s.Press("CallRecord");
                 Assert.Equal("Запись звонка уже идет.", s.Status.Last());
 
                 s.Press("CallEnd");
                 s.Expect(() => s.Status.Last() == "Call finished.");
-                Assert.False(s.Lit("CallTo") || s.Lit("CallHold") || s.Plugin.CallTimer.Enabled);
+                Assert.False(s.Lit("CallTo") || s.Lit("CallHold") || s.Lit("CallRecord") || s.Plugin.CallTimer.Enabled);
 
                 // A call placed in the client itself, after the plug-in's own call has ended.
                 SKYPE4COMLib.Call outside = new SKYPE4COMLib.Skype().PlaceCall("anna.petrova", "", "", "");
